@@ -148,7 +148,7 @@ namespace Tetrex
 		{
 			return target == null ? ( string )null : new string( target.Select( s => ( char )s ).ToArray() );
 		}
-		public static void DrawS( this short letter, int lX, int lY, int color )
+		public static void DrawS( this short letter, int lX, int lY, int color = -1 )
 		{
 			// Space and control codes draw nothing, as do codes above 145.
 			if ( letter < 33 ) return;
@@ -170,7 +170,7 @@ namespace Tetrex
 			else if ( 145 == letter )
 				Myu.DXManager.DG.DrawS( GR.Word, 198, 229, 27, 27, lX, lY - 2, color );
 		}
-		public static void DrawS( this short[] target, int lX, int lY, int color )
+		public static void DrawS( this short[] target, int lX, int lY, int color = -1 )
 		{
 			var l = lX;
 			var t = lY;
@@ -209,7 +209,7 @@ namespace Tetrex
 				}
 			}
 		}
-		public static void DrawC( this short[] target, int lX, int lY, int color )
+		public static void DrawC( this short[] target, int lX, int lY, int color = -1 )
 		{
 			// DrawLength is half the advance width, so this centres on lX; it counts a newline as
 			// 9, so only single-line text centres exactly.
@@ -245,7 +245,7 @@ namespace Tetrex
 				else return 14;
 			}
 		}
-		public static void DrawS( this int target, int figure, int lX, int lY, int color )
+		public static void DrawS( this int target, int figure, int lX, int lY, int color = -1 )
 		{
 			// The last digit goes at lX + (figure-1)*18 and earlier ones to its left; longer
 			// numbers spill past lX, and 0 still prints one digit.
@@ -259,7 +259,7 @@ namespace Tetrex
 				n /= 10;
 			} while ( 0 != n );
 		}
-		public static void DrawS0( this int target, int figure, int lX, int lY, int color )
+		public static void DrawS0( this int target, int figure, int lX, int lY, int color = -1 )
 		{
 			var l = lX + ( figure - 1 ) * 18;
 			var t = lY;
@@ -275,7 +275,7 @@ namespace Tetrex
 		/// <summary>
 		/// Same layout as DrawS, plus a '+' one cell left of the highest digit.
 		/// </summary>
-		public static void DrawSPlus( this int target, int figure, int lX, int lY, int color )
+		public static void DrawSPlus( this int target, int figure, int lX, int lY, int color = -1 )
 		{
 			var l = lX + ( figure - 1 ) * 18;
 			var t = lY;

@@ -18,11 +18,11 @@ namespace Tetrex
 		}
 		public static void GetState()
 		{
-			// With a pad attached, KeyEnabled false reads pad and keyboard together and true reads
+			// With a pad attached, KeyEnabled true reads pad and keyboard together and false reads
 			// the pad alone; with no pad only the keyboard is read.
 			if ( DI.PadExist )
 			{
-				if ( !Config.KeyEnabled ) Both();
+				if ( Config.KeyEnabled ) Both();
 				else Pad();
 			}
 			else
@@ -59,9 +59,9 @@ namespace Tetrex
 				RTurn = Cancel;
 			}
 			// A setting of 16 also binds the action to pushing the stick up.
-			ButtonCheck( ref Pause, DI.PadButton( ( int )Config.P_Pause ) || ( 16 == Config.P_Pause ? DI.PadY < -Config.Stick_Free : DI.PadButton( ( int )Config.P_Pause ) ) );
-			ButtonCheck( ref Drop, DI.PadButton( ( int )Config.P_Drop ) || ( 16 == Config.P_Drop ? DI.PadY < -Config.Stick_Free : DI.PadButton( ( int )Config.P_Drop ) ) );
-			ButtonCheck( ref Hold, DI.PadButton( ( int )Config.P_Hold ) || ( 16 == Config.P_Hold ? DI.PadY < -Config.Stick_Free : DI.PadButton( ( int )Config.P_Hold ) ) );
+			ButtonCheck( ref Pause, DI.Key( Config.K_Pause ) || ( 16 == Config.P_Pause ? DI.PadY < -Config.Stick_Free : DI.PadButton( ( int )Config.P_Pause ) ) );
+			ButtonCheck( ref Drop, DI.Key( Config.K_Drop ) || ( 16 == Config.P_Drop ? DI.PadY < -Config.Stick_Free : DI.PadButton( ( int )Config.P_Drop ) ) );
+			ButtonCheck( ref Hold, DI.Key( Config.K_Hold ) || ( 16 == Config.P_Hold ? DI.PadY < -Config.Stick_Free : DI.PadButton( ( int )Config.P_Hold ) ) );
 		}
 		static void Keyboard()
 		{
@@ -150,7 +150,7 @@ namespace Tetrex
 		public static void Load()
 		{
 			// Order in the file is fixed: 0 Back, 1 Word, 2 Block, 3 Title.
-			FMC.LoadSplitData( @"./Data/graphics.myu", col => Data = Enumerable.ToArray( Enumerable.Select( col, i => new DGImage( i.GetStream() ) ) ) );
+			FMC.LoadSplitData( @"./data/graphics.myu", col => Data = Enumerable.ToArray( Enumerable.Select( col, i => new DGImage( i.GetStream() ) ) ) );
 			Back = Data[0];
 			Word = Data[1];
 			Block = Data[2];
@@ -179,7 +179,7 @@ namespace Tetrex
 		}
 		public static void Load()
 		{
-			FMC.LoadSplitData( @"./Data/se.myu", col => Data = Enumerable.ToArray( Enumerable.Select( col, i => new DSSound( i.GetStream() ) ) ) );
+			FMC.LoadSplitData( @"./data/se.myu", col => Data = Enumerable.ToArray( Enumerable.Select( col, i => new DSSound( i.GetStream() ) ) ) );
 		}
 		public static void Stand( int ID )
 		{
