@@ -6,7 +6,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Windows.Forms;
-using SharpDX;
 using SharpDX.DirectInput;
 
 namespace Myu.DXManager

@@ -7,13 +7,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
-namespace SharpDX {
+namespace SharpDX.DirectInput {
+	// DI.cs reaches it through this namespace alone.
 	public class SharpDXException : Exception {
 		public SharpDXException(string message) : base(message) { }
 	}
-}
 
-namespace SharpDX.DirectInput {
 	public enum DeviceType { Joystick = 20, Gamepad = 21 }
 	public enum DeviceEnumerationFlags { AllDevices = 0, AttachedOnly = 1 }
 	public enum DeviceAxisMode { Absolute = 0, Relative = 1 }
