@@ -245,7 +245,7 @@ namespace Tetrex
 			for (int i = 0; i < 10; i++)
 			{
 				slots[i] = ReplayHeader.LoadFile(SlotPath(i));
-				slotWords[i] = $"{i}  {slots[i].Name,-8}  {slots[i]}".ToShortArray();
+				slotWords[i] = $"{i} {slots[i].Name,-8} {slots[i]}".ToShortArray();
 			}
 			Myu.Core.Calc = Calc_Slot;
 			Myu.Core.Draw = Draw_Slot;
@@ -314,13 +314,13 @@ namespace Tetrex
 		private static void Draw_Result()
 		{
 			Draw_Back();
-			FMC.DrawS(detailWord, 80, 20);
-			FMC.DrawS(w_labels, 98, 116, DG.ARGB((byte)120));
-			FMC.DrawS(w_name, 80, 300);
-			FMC.DrawS(name.Take(nameLength).ToArray(), 200, 300);
+			FMC.DrawS(detailWord, 80, 10);
+			FMC.DrawS(w_labels, 98, 106, DG.ARGB((byte)120));
+			FMC.DrawS(w_name, 80, 336);
+			FMC.DrawS(name.Take(nameLength).ToArray(), 200, 336);
 			for (int i = 0; i <= FMC.WordMatrix.Length; i++)
 			{
-				int x = 150 + i % 16 * 30, y = 350 + i / 16 * 38;
+				int x = 150 + i % 16 * 30, y = 380 + i / 16 * 36;
 				if (i == cursor)
 					DG.DrawS(DG.ARGB(120, 0x3060ff), x - 4, y, i < FMC.WordMatrix.Length ? 26 : 62, 34);
 				if (i < FMC.WordMatrix.Length)
@@ -334,7 +334,7 @@ namespace Tetrex
 			Draw_Back();
 			FMC.DrawC(menuWords[(int)mode], 400, 36);
 			for (int i = 0; i < 10; i++)
-				FMC.DrawS(rankWords[i], 120, 64 + i * 30, i == cursor ? -1 : DG.ARGB((byte)120));
+				FMC.DrawS(rankWords[i], 120, 64 + i * 31, i == cursor ? -1 : DG.ARGB((byte)120));
 			FMC.DrawS(detailWord, 120, 380);
 			FMC.DrawS(w_labels, 138, 416, DG.ARGB((byte)120));
 		}
@@ -343,7 +343,7 @@ namespace Tetrex
 			Draw_Back();
 			FMC.DrawC(saving ? w_save : w_replay, 400, 40);
 			for (int i = 0; i < 10; i++)
-				FMC.DrawS(slotWords[i], 40, 90 + i * 48, i == cursor ? -1 : DG.ARGB((byte)120));
+				FMC.DrawS(slotWords[i], 20, 90 + i * 48, i == cursor ? -1 : DG.ARGB((byte)120));
 		}
 		#endregion
 	}

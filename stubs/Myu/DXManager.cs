@@ -2,6 +2,7 @@
 // with GDI+ on Core's frame, the sound classes are silent (there is no sound device) but keep their
 // state, and DI reads the window's keyboard and the pad through the SharpDX.DirectInput stand-in.
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -13,13 +14,30 @@ namespace Myu.DXManager
 	public class DGImage : IDisposable
 	{
 		internal readonly Bitmap Bitmap;
+		readonly Dictionary<Rectangle, Bitmap> parts = new Dictionary<Rectangle, Bitmap>();
 
 		public DGImage( Stream stream )
 		{
 			using ( var image = Image.FromStream( stream ) )
 				Bitmap = new Bitmap( image );
 		}
-		public void Dispose() => Bitmap.Dispose();
+		/// <summary>
+		/// A region on its own: GDI+ recolours the whole source of a draw, so a coloured draw takes
+		/// only its region.
+		/// </summary>
+		internal Bitmap Part( Rectangle region )
+		{
+			Bitmap part;
+			if ( !parts.TryGetValue( region, out part ) )
+				parts[region] = part = Bitmap.Clone( region, Bitmap.PixelFormat );
+			return part;
+		}
+		public void Dispose()
+		{
+			Bitmap.Dispose();
+			foreach ( var part in parts.Values )
+				part.Dispose();
+		}
 	}
 
 	public static class DG
@@ -67,7 +85,10 @@ namespace Myu.DXManager
 				{
 					Matrix00 = c.R / 255f, Matrix11 = c.G / 255f, Matrix22 = c.B / 255f, Matrix33 = c.A / 255f,
 				} );
-				Graphics.DrawImage( image.Bitmap, points, new RectangleF( sx, sy, sw, sh ), GraphicsUnit.Pixel, color == -1 ? null : attributes );
+				if ( color == -1 )
+					Graphics.DrawImage( image.Bitmap, points, new RectangleF( sx, sy, sw, sh ), GraphicsUnit.Pixel );
+				else
+					Graphics.DrawImage( image.Part( new Rectangle( sx, sy, sw, sh ) ), points, new RectangleF( 0, 0, sw, sh ), GraphicsUnit.Pixel, attributes );
 			}
 		}
 	}

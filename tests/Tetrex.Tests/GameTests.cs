@@ -27,6 +27,47 @@ namespace Tetrex.Tests
 			Assert.True(Game.result.Score > 0);
 		}
 
+		/// <summary>
+		/// Fills the lowest down-right diagonal, 11 cells from column 1 row 15 to column 11 row 20.
+		/// </summary>
+		static void FillDiagonal()
+		{
+			var field = Field<Array>(typeof(Game), "field");
+			for (int x = 1; x <= 11; x++)
+			{
+				int y = 29 + x, row = ((x & 1) == 0 ? y + 1 : y) / 2;
+				var block = field.GetValue(x, row);
+				block.GetType().GetField("Color").SetValue(block, (byte)2);
+				field.SetValue(block, x, row);
+			}
+		}
+
+		[Fact]
+		public void DiagonalLineClearsScoresAndEndsAChallengeStage()
+		{
+			Boot();
+			StartGame(Game.GameMode.Standard);
+			Frames(20);
+			FillDiagonal();
+			Press(Keys.ShiftKey);
+			var dropped = Game.result.Score;
+			Frames(100);
+			Assert.Equal(1, Game.result.Lines);
+			Assert.Equal(dropped + 50, Game.result.Score);
+
+			Press(Keys.Space, Keys.Down, Keys.Return);
+			Until("Calc_Menu", 60);
+			Press(Keys.X);
+			StartGame(Game.GameMode.Challange);
+			Frames(20);
+			Game.result.Lines = 1;
+			FillDiagonal();
+			Press(Keys.ShiftKey);
+			Frames(100);
+			Assert.Equal(20, Game.result.Level);
+			Assert.Equal(15, Game.result.Lines);
+		}
+
 		[Fact]
 		public void PauseResumesOrReturnsToTheMenu()
 		{
