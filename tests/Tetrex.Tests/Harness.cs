@@ -28,6 +28,7 @@ namespace Tetrex.Tests
 			Config.Load();
 			SaveData.Initialize();
 			SaveData.Load();
+			typeof(MP).GetField("cnt", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
 			MP("Initialize").Invoke(null, null);
 			Core.Calc = (Action)Delegate.CreateDelegate(typeof(Action), MP("Load_Calc"));
 			Core.Draw = (Action)Delegate.CreateDelegate(typeof(Action), MP("Load_Draw"));
@@ -66,8 +67,9 @@ namespace Tetrex.Tests
 		public static void Choose(int item)
 		{
 			Press(Keys.Return);
-			while (Field<int>(typeof(Title), "menu") != item)
+			for (int i = 0; i < 7 && Field<int>(typeof(Title), "menu") != item; i++)
 				Press(Keys.Down);
+			Assert.Equal("Calc_Menu", Running);
 			Press(Keys.Return);
 		}
 		/// <summary>
