@@ -34,9 +34,10 @@ namespace Myu
 				MaximizeBox = parameters.MaximamBox,
 				MinimizeBox = parameters.MinimamBox,
 				FormBorderStyle = parameters.Windowed ? FormBorderStyle.FixedSingle : FormBorderStyle.None,
-				WindowState = parameters.Windowed ? FormWindowState.Normal : FormWindowState.Maximized,
 				KeyPreview = true,
 			};
+			if ( !parameters.Windowed )
+				form.Bounds = Screen.PrimaryScreen.Bounds;
 			form.KeyDown += ( s, e ) => DI.SetKey( e.KeyCode, true );
 			form.KeyUp += ( s, e ) => DI.SetKey( e.KeyCode, false );
 			form.Activated += ( s, e ) => parameters.FormActivate?.Invoke();

@@ -14,16 +14,16 @@ namespace SharpDX.DirectInput {
 	}
 
 	public enum DeviceType { Joystick = 20, Gamepad = 21 }
-	public enum DeviceEnumerationFlags { AllDevices = 0, AttachedOnly = 1 }
-	public enum DeviceAxisMode { Absolute = 0, Relative = 1 }
+	public enum DeviceEnumerationFlags { AttachedOnly = 1 }
+	public enum DeviceAxisMode { Absolute = 0 }
 	[Flags]
-	public enum CooperativeLevel { Exclusive = 1, NonExclusive = 2, Foreground = 4, Background = 8 }
+	public enum CooperativeLevel { NonExclusive = 2, Background = 8 }
 
 	public class DeviceInstance {
 		public Guid InstanceGuid { get; set; }
 	}
 
-	public class DirectInput : IDisposable {
+	public class DirectInput {
 		internal static readonly Guid PadGuid = new Guid("8d2b3f5e-1c0a-4b7e-9f61-2a4c5d6e7f80");
 
 		internal static string PadFile {
@@ -39,8 +39,6 @@ namespace SharpDX.DirectInput {
 				list.Add(new DeviceInstance { InstanceGuid = PadGuid });
 			return list;
 		}
-
-		public void Dispose() { }
 	}
 
 	public class JoystickProperties {
@@ -57,9 +55,7 @@ namespace SharpDX.DirectInput {
 	public class Joystick : IDisposable {
 		bool acquired;
 
-		public Joystick(DirectInput directInput, Guid deviceGuid) {
-			if (deviceGuid != DirectInput.PadGuid) throw new SharpDXException("No such device.");
-		}
+		public Joystick(DirectInput directInput, Guid deviceGuid) { }
 
 		public JoystickProperties Properties { get; } = new JoystickProperties();
 
