@@ -62,7 +62,6 @@ namespace Tetrex
 		/// </summary>
 		public static void ResultStart()
 		{
-			BGM.Stop();
 			cursor = 0;
 			nameLength = 0;
 			detailWord = (Game.result.ToString((int)Game.Mode) + "\n\n" + Game.result.Detail).ToShortArray();
