@@ -78,6 +78,11 @@ namespace Myu.DXManager
 			float left = centred ? -w / 2 : 0, top = centred ? -h / 2 : 0;
 			Func<float, float, PointF> corner = ( dx, dy ) => new PointF( x + dx * cos - dy * sin, y + dx * sin + dy * cos );
 			var points = new[] { corner( left, top ), corner( left + w, top ), corner( left, top + h ) };
+			if ( color == -1 )
+			{
+				Graphics.DrawImage( image.Bitmap, points, new RectangleF( sx, sy, sw, sh ), GraphicsUnit.Pixel );
+				return;
+			}
 			using ( var attributes = new ImageAttributes() )
 			{
 				var c = Color.FromArgb( color );
@@ -85,10 +90,7 @@ namespace Myu.DXManager
 				{
 					Matrix00 = c.R / 255f, Matrix11 = c.G / 255f, Matrix22 = c.B / 255f, Matrix33 = c.A / 255f,
 				} );
-				if ( color == -1 )
-					Graphics.DrawImage( image.Bitmap, points, new RectangleF( sx, sy, sw, sh ), GraphicsUnit.Pixel );
-				else
-					Graphics.DrawImage( image.Part( new Rectangle( sx, sy, sw, sh ) ), points, new RectangleF( 0, 0, sw, sh ), GraphicsUnit.Pixel, attributes );
+				Graphics.DrawImage( image.Part( new Rectangle( sx, sy, sw, sh ) ), points, new RectangleF( 0, 0, sw, sh ), GraphicsUnit.Pixel, attributes );
 			}
 		}
 	}
