@@ -74,9 +74,7 @@ namespace Tetrex.Tests
 		[Fact]
 		public void HeldPadButtonGoesIntoTheSelectedPadField()
 		{
-			var pad = Path.GetFullPath("pad.txt");
-			File.WriteAllText(pad, "32767 32767");
-			Environment.SetEnvironmentVariable("PAD_STATE", pad);
+			var pad = Harness.PlugPad();
 			var form = Open();
 			form.ReadPad();
 			Assert.Equal("Pad attached", form.padState.Text);

@@ -126,9 +126,7 @@ namespace Tetrex.Tests
 		public void PadDropsPiecesAndIsLostWhenUnplugged()
 		{
 			Boot();
-			var pad = Path.GetFullPath("pad.txt");
-			File.WriteAllText(pad, "32767 32767");
-			Environment.SetEnvironmentVariable("PAD_STATE", pad);
+			var pad = PlugPad();
 			StartGame(Game.GameMode.Endless);
 			UI.PadReload();
 			Assert.True(DI.PadExist);
@@ -147,9 +145,7 @@ namespace Tetrex.Tests
 		public void KeyEnabledReadsTheKeyboardBesideThePad()
 		{
 			Boot();
-			var pad = Path.GetFullPath("pad.txt");
-			File.WriteAllText(pad, "32767 32767");
-			Environment.SetEnvironmentVariable("PAD_STATE", pad);
+			var pad = PlugPad();
 			UI.PadReload();
 			foreach (var key in new[] { Keys.Space, Keys.ShiftKey, Keys.ControlKey })
 			{

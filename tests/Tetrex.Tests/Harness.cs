@@ -36,6 +36,17 @@ namespace Tetrex.Tests
 		}
 		static MethodInfo MP(string name) => typeof(MP).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static);
 
+		/// <summary>
+		/// Attaches the stand-in's pad, at rest, through a file in the current folder.
+		/// </summary>
+		public static string PlugPad()
+		{
+			var pad = Path.GetFullPath("pad.txt");
+			File.WriteAllText(pad, "32767 32767");
+			Environment.SetEnvironmentVariable("PAD_STATE", pad);
+			return pad;
+		}
+
 		public static string Running => Core.Calc.Method.Name;
 		public static T Field<T>(Type type, string name) =>
 			(T)type.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
