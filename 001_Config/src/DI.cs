@@ -78,6 +78,7 @@ namespace Config {
 			_padExist = guid != Guid.Empty;
 
 			if (_padExist) {
+				Dispose();
 				pad = new Joystick(dInput, guid);
 				pad.Properties.AxisMode = DeviceAxisMode.Absolute;
 				pad.Properties.BufferSize = 128;

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Threading;
 using System.Threading.Tasks;
 using Myu;
 using Myu.DXManager;
@@ -107,12 +108,12 @@ namespace Tetrex
 				()=>
 				{
 					GR.Load();
-					++cnt;
+					Interlocked.Increment( ref cnt );
 				},
 				()=>
 				{
 					SE.Load();
-					++cnt;
+					Interlocked.Increment( ref cnt );
 				},
 				()=>
 				{
@@ -120,7 +121,7 @@ namespace Tetrex
 					Game.Initialize();
 					Replay.Initialize();
 					Title.Initialize();
-					++cnt;
+					Interlocked.Increment( ref cnt );
 				} );
 				DI.EnableEndKey = false;
 			}

@@ -120,9 +120,10 @@ namespace Tetrex
 			Playing = true;
 			for (int i = 0; i < 7; i++)
 				operate[i] = false;
-			// Playback treats data[0] as the first frame gap, so reading starts at index 1.
-			index = 1;
-			lastTime = data[0];
+			// Playback treats data[0] as the first frame gap, so reading starts at index 1. Write
+			// leaves that byte out when the first input comes on frame 1, so data[0] is then input.
+			index = data[0] < 0x80 ? 1 : 0;
+			lastTime = data[0] < 0x80 ? data[0] : 1;
 			FMC.RndB = rndBase;
 		}
 

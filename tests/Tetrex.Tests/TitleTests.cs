@@ -88,6 +88,19 @@ namespace Tetrex.Tests
 		}
 
 		[Fact]
+		public void AnInputOnTheFirstFramePlaysBackOnIt()
+		{
+			Boot();
+			Replay.RecordStart();
+			Game.time = 1;
+			Replay.Right = true;
+			Replay.Write();
+			Replay.ReplayStart();
+			Replay.Read();
+			Assert.True(Replay.Right);
+		}
+
+		[Fact]
 		public void EmptyAndCutShortSlotsAreRefused()
 		{
 			Boot();
