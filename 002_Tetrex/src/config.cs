@@ -1,5 +1,3 @@
-using IOBR = System.IO.BinaryReader;
-using IOBW = System.IO.BinaryWriter;
 using Key = Myu.DXManager.Key;
 
 namespace Tetrex

@@ -1,6 +1,5 @@
 using System;
-using IOBR = System.IO.BinaryReader;
-using IOBW = System.IO.BinaryWriter;
+using System.IO;
 
 namespace Tetrex
 {
@@ -71,7 +70,7 @@ namespace Tetrex
 		/// <summary>
 		/// The field order here defines the on-disk record and must match LoadFile.
 		/// </summary>
-		public void SaveFile(IOBW writer)
+		public void SaveFile(BinaryWriter writer)
 		{
 			writer.Write(Score);
 			writer.Write(Lines);
@@ -94,7 +93,7 @@ namespace Tetrex
 			writer.Write(Name);
 		}
 
-		public void LoadFile(IOBR reader)
+		public void LoadFile(BinaryReader reader)
 		{
 			Score = reader.ReadInt32();
 			Lines = reader.ReadInt32();

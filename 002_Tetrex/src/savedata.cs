@@ -1,6 +1,3 @@
-using IOBR = System.IO.BinaryReader;
-using IOBW = System.IO.BinaryWriter;
-
 namespace Tetrex
 {
 	/// <summary>
