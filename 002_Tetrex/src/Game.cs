@@ -363,7 +363,7 @@ namespace Tetrex
 			cnt--;
 			if (cnt % 2 == 0)
 			{
-				SE.Stand(4);
+				SE.Stand(SE.Line);
 				switch (cnt / 2)
 				{
 					case  0: Myu.Core.Calc = Calc_GameOver2; Myu.Core.Draw = Draw_GameOver; Pause = false; break;
@@ -381,7 +381,7 @@ namespace Tetrex
 			// This opens a gap in rows 9 to 11 so the game-over text shows through.
 			if (cnt == 30)
 			{
-				SE.Stand(8);
+				SE.Stand(SE.GameOver);
 				for (int w = 3; w < 10; w++)
 				{
 					field[w, 9 ].Color = 0;
@@ -403,7 +403,7 @@ namespace Tetrex
 			// column. At -250 the fade begins, and at -300 the game returns.
 			if (cnt == 45)
 			{
-				SE.Stand(9);
+				SE.Stand(SE.Fanfare);
 				for (int w = 1; w < 12; w++)
 				for (int h = 1; h < 21; h++)
 				{
@@ -436,11 +436,11 @@ namespace Tetrex
 			if (UI.Up == 1 || UI.Down == 1)
 			{
 				pauseMenu ^= 1;
-				SE.Stand(0);
+				SE.Stand(SE.Pi);
 			}
 			if (UI.Decide == 1)
 			{
-				SE.Stand(5);
+				SE.Stand(SE.Decide);
 				if (pauseMenu == 0)
 					Pause = false;
 				else
@@ -635,7 +635,7 @@ namespace Tetrex
 					result.Lines += line1 + line2;
 					level_adding += result.Lines / 5 - LL;
 				}
-				SE.Stand(4);
+				SE.Stand(SE.Line);
 				cnt = 45;
 				_calc = Calc_Vanishing;
 				Myu.Core.Draw = Draw_Vanish;
@@ -667,7 +667,7 @@ namespace Tetrex
 				if (level_adding > 0)
 					LevelUp();
 			}
-			SE.Stand(1);
+			SE.Stand(SE.Ga);
 		}
 		private static void Calc_Vanishing()
 		{
@@ -743,12 +743,12 @@ namespace Tetrex
 			if (UI.Right == 1)
 			{
 				hold.Reset(-5, 6, (hold.Shape + 1) % 10);
-				SE.Stand(0);
+				SE.Stand(SE.Pi);
 			}
 			if (UI.Left == 1)
 			{
 				hold.Reset(-5, 6, (hold.Shape + 9) % 10);
-				SE.Stand(0);
+				SE.Stand(SE.Pi);
 			}
 			
 			// A negative Hold value is taken as the key release, which spawns the chosen shape.
@@ -756,7 +756,7 @@ namespace Tetrex
 			if (UI.Hold < 0)
 			{
 				current.Reset(6, 3, hold.Shape);
-				SE.Stand(7);
+				SE.Stand(SE.Hold);
 				Calc_Standing_Hold();
 			}
 		}
@@ -1016,7 +1016,7 @@ namespace Tetrex
 				if (Mode == GameMode.Practice)
 				{
 					result.HoldCount ++;
-					SE.Stand(7);
+					SE.Stand(SE.Hold);
 					Replay.Hold = true;
 					_calc = Calc_Holding;
 					Myu.Core.Draw = Draw_NoCurrent;
@@ -1028,7 +1028,7 @@ namespace Tetrex
 					current.Reset(6, 3, hold.Shape);
 					hold.Reset(-5, 6, temp);
 					holded = true;
-					SE.Stand(7);
+					SE.Stand(SE.Hold);
 					Calc_Standing_Hold();
 					Replay.Hold = true;
 				}
@@ -1043,13 +1043,13 @@ namespace Tetrex
 				{
 					moved = true;
 					ResetShadow();
-					SE.Stand(2);
+					SE.Stand(SE.Turn);
 				}
 				else
 				{
 					rotate = temp;
 					current.Rotate(rotate);
-					SE.Stand(6);
+					SE.Stand(SE.Cancel);
 				}
 			}
 			if (UI.LTurn == 1)
@@ -1062,13 +1062,13 @@ namespace Tetrex
 				{
 					moved = true;
 					ResetShadow();
-					SE.Stand(2);
+					SE.Stand(SE.Turn);
 				}
 				else
 				{
 					rotate = temp;
 					current.Rotate(rotate);
-					SE.Stand(6);
+					SE.Stand(SE.Cancel);
 				}
 			}
 			if (UI.Right == 1 || UI.Right > Config.KeyPressTime)
@@ -1080,7 +1080,7 @@ namespace Tetrex
 				{
 					Replay.Right = true;
 					moved = true;
-					SE.Stand(0);
+					SE.Stand(SE.Pi);
 					ResetShadow();
 				}
 			}
@@ -1090,7 +1090,7 @@ namespace Tetrex
 				{
 					Replay.Left = true;
 					moved = true;
-					SE.Stand(0);
+					SE.Stand(SE.Pi);
 					ResetShadow();
 				}
 			}
@@ -1111,14 +1111,14 @@ namespace Tetrex
 				Replay.RTurn = true;
 				rotate = 1;
 				current.Rotate(rotate);
-				SE.Stand(2);
+				SE.Stand(SE.Turn);
 			}
 			else if (UI.LTurn > 0)
 			{
 				Replay.LTurn = true;
 				rotate = Patterns[current.Shape].Count - 1;
 				current.Rotate(rotate);
-				SE.Stand(2);
+				SE.Stand(SE.Turn);
 			}
 			if (UI.Right > 0)
 			{
@@ -1187,7 +1187,7 @@ namespace Tetrex
 			{
 				_calc = Calc_Shift;
 				Myu.Core.Draw = Draw_Shift;
-				SE.Stand(1);
+				SE.Stand(SE.Ga);
 			}
 			else
 				_calc = Calc_Examine;
@@ -1254,7 +1254,7 @@ namespace Tetrex
 						fWait = levelData[result.Level + 20, 1];
 					}
 					result.Lines = 15;
-					SE.Stand(3);
+					SE.Stand(SE.Level);
 					FieldReset();
 					if (result.Level == 60)
 					{
@@ -1296,7 +1296,7 @@ namespace Tetrex
 					}
 					speed = levelData[result.Level, 0];
 					fWait = levelData[result.Level, 1];
-					SE.Stand(3);
+					SE.Stand(SE.Level);
 					if (Mode == GameMode.Standard)
 					{
 						if (result.Level == 30 || result.Level == 60)
@@ -1338,7 +1338,7 @@ namespace Tetrex
 				chainLine = 0;
 				_calc = Calc_Vanish2;
 				Myu.Core.Draw = Draw_Vanish;
-				SE.Stand(4);
+				SE.Stand(SE.Line);
 			}
 		}
 		/// <summary>

@@ -311,7 +311,7 @@ namespace Tetrex
 						$"{Hours,2}:{Minutes:D2}:{Seconds:D2}" :
 						$"{Minutes,2}:{Seconds:D2}\"{MilliSecs:D2}";
 				return 
-					$"{Score,7}   {((byte)GameMode == 0 ? "C" : GameMode == Game.GameMode.Standard ? "S" : "E")}  {timeStr} {Year:D2}/{Month:D2}/{Day:D2}";
+					$"{Score,7}   {(GameMode == Game.GameMode.Challange ? "C" : GameMode == Game.GameMode.Standard ? "S" : "E")}  {timeStr} {Year:D2}/{Month:D2}/{Day:D2}";
 			}
 		}
 
