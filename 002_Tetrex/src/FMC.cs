@@ -96,7 +96,7 @@ namespace Tetrex
 				catch
 				{
 					if ( stream != null ) stream.Close();
-					if ( MessageBox.Show( "ファイル\"" + path + "\"に正常に書き込むことができませんでした。\n" + "ディスクがいっぱいでないか、ファイルが読み取り専用でないか確認して下さい。", Tetrex.MP.GameTitle, MessageBoxButtons.RetryCancel, MessageBoxIcon.Warning ) == DialogResult.Retry ) continue;
+					if ( MessageBox.Show( "ファイル\"" + path + "\"に正常に書き込むことができませんでした。\n" + "ディスクがいっぱいでないか、ファイルが読み取り専用でないか確認して下さい。", MP.GameTitle, MessageBoxButtons.RetryCancel, MessageBoxIcon.Warning ) == DialogResult.Retry ) continue;
 				}
 				break;
 			}
@@ -142,11 +142,11 @@ namespace Tetrex
 		{
 			// Characters above '~' become 127 plus their index in this string; one not found there
 			// gets 126.
-			return target == null ? ( short[] )null : target.Select( c => c > '~' ? ( short )( "μテトレクスコドいなるみのりー大法則崎".IndexOf( c ) + 127 ) : ( short )c ).ToArray();
+			return target == null ? null : target.Select( c => c > '~' ? ( short )( "μテトレクスコドいなるみのりー大法則崎".IndexOf( c ) + 127 ) : ( short )c ).ToArray();
 		}
 		public static string ToString2( this short[] target )
 		{
-			return target == null ? ( string )null : new string( target.Select( s => ( char )s ).ToArray() );
+			return target == null ? null : new string( target.Select( s => ( char )s ).ToArray() );
 		}
 		public static void DrawS( this short letter, int lX, int lY, int color = -1 )
 		{
@@ -250,11 +250,10 @@ namespace Tetrex
 			// The last digit goes at lX + (figure-1)*18 and earlier ones to its left; longer
 			// numbers spill past lX, and 0 still prints one digit.
 			var l = lX + ( figure - 1 ) * 18;
-			var t = lY;
 			var n = target;
 			do
 			{
-				( ( short )( n % 10 + 48 ) ).DrawS( l, t, color );
+				( ( short )( n % 10 + 48 ) ).DrawS( l, lY, color );
 				l -= 18;
 				n /= 10;
 			} while ( 0 != n );
@@ -262,12 +261,11 @@ namespace Tetrex
 		public static void DrawS0( this int target, int figure, int lX, int lY, int color = -1 )
 		{
 			var l = lX + ( figure - 1 ) * 18;
-			var t = lY;
 			var n = target;
 			// Always exactly figure digits: 7 with figure 3 prints 007, and 1234 prints 234.
 			for ( int i = 0; i < figure; i++ )
 			{
-				( ( short )( n % 10 + 48 ) ).DrawS( l, t, color );
+				( ( short )( n % 10 + 48 ) ).DrawS( l, lY, color );
 				l -= 18;
 				n /= 10;
 			}
@@ -278,15 +276,14 @@ namespace Tetrex
 		public static void DrawSPlus( this int target, int figure, int lX, int lY, int color = -1 )
 		{
 			var l = lX + ( figure - 1 ) * 18;
-			var t = lY;
 			var n = target;
 			do
 			{
-				( ( short )( n % 10 + 48 ) ).DrawS( l, t, color );
+				( ( short )( n % 10 + 48 ) ).DrawS( l, lY, color );
 				l -= 18;
 				n /= 10;
 			} while ( 0 != n );
-			( ( short )43 ).DrawS( l, t, color );
+			( ( short )43 ).DrawS( l, lY, color );
 		}
 		#endregion
 

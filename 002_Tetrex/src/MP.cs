@@ -150,16 +150,16 @@ namespace Tetrex
 				// c eases from 1 at cnt 10 to 0 at cnt 40, so each piece slides from x 400 to its
 				// resting x; at cnt 25, c is 0.25 and the first piece sits at 270.25.
 				var c = ( 40 - cnt ) * ( 40 - cnt ) / 900f;
-				DG.Draw2D( logoImage, 1, 93, 22, 22, ( float )( 227 + 173 * c ), 323, -1 );
-				DG.Draw2D( logoImage, 24, 70, 22, 22, ( float )( 250 + 150 * c ), 323, -1 );
-				DG.Draw2D( logoImage, 47, 70, 22, 22, ( float )( 273 + 127 * c ), 323, -1 );
-				DG.Draw2D( logoImage, 70, 70, 22, 22, ( float )( 296 + 104 * c ), 323, -1 );
-				DG.Draw2D( logoImage, 93, 1, 22, 30, ( float )( 319 + 81 * c ), 327, -1 );
-				DG.Draw2D( logoImage, 116, 1, 22, 30, ( float )( 344 + 56 * c ), 327, -1 );
-				DG.Draw2D( logoImage, 139, 47, 68, 68, ( float )( 388 + 12 * c ), 323, 22, 22, -1 );
-				DG.Draw2D( logoImage, 208, 47, 68, 68, ( float )( 457 - 57 * c ), 323, 22, 22, -1 );
-				DG.Draw2D( logoImage, 277, 47, 68, 68, ( float )( 526 - 126 * c ), 323, 22, 22, -1 );
-				DG.Draw2D( logoImage, 346, 93, 22, 22, ( float )( 572 - 172 * c ), 323, -1 );
+				DG.Draw2D( logoImage, 1, 93, 22, 22, 227 + 173 * c, 323, -1 );
+				DG.Draw2D( logoImage, 24, 70, 22, 22, 250 + 150 * c, 323, -1 );
+				DG.Draw2D( logoImage, 47, 70, 22, 22, 273 + 127 * c, 323, -1 );
+				DG.Draw2D( logoImage, 70, 70, 22, 22, 296 + 104 * c, 323, -1 );
+				DG.Draw2D( logoImage, 93, 1, 22, 30, 319 + 81 * c, 327, -1 );
+				DG.Draw2D( logoImage, 116, 1, 22, 30, 344 + 56 * c, 327, -1 );
+				DG.Draw2D( logoImage, 139, 47, 68, 68, 388 + 12 * c, 323, 22, 22, -1 );
+				DG.Draw2D( logoImage, 208, 47, 68, 68, 457 - 57 * c, 323, 22, 22, -1 );
+				DG.Draw2D( logoImage, 277, 47, 68, 68, 526 - 126 * c, 323, 22, 22, -1 );
+				DG.Draw2D( logoImage, 346, 93, 22, 22, 572 - 172 * c, 323, -1 );
 			}
 			else if ( cnt < 70 )
 			{
@@ -167,23 +167,23 @@ namespace Tetrex
 				// Horizontal scale grows from 22/68 at cnt 40 to 1 at cnt 70, so the 68 px sprites
 				// widen from one block's width to full size.
 				var w = ( float )( ( 68 - 46 * ( 70 - cnt ) * ( 70 - cnt ) / 900.0 ) / 68.0 );
-				DG.Draw2D( logoImage, 1, 1, 22, 22, 227, ( float )( 254 + 69 * c ), -1 );
-				DG.Draw2D( logoImage, 1, 24, 22, 22, 227, ( float )( 277 + 46 * c ), -1 );
-				DG.Draw2D( logoImage, 1, 47, 22, 22, 227, ( float )( 300 + 23 * c ), -1 );
+				DG.Draw2D( logoImage, 1, 1, 22, 22, 227, 254 + 69 * c, -1 );
+				DG.Draw2D( logoImage, 1, 24, 22, 22, 227, 277 + 46 * c, -1 );
+				DG.Draw2D( logoImage, 1, 47, 22, 22, 227, 300 + 23 * c, -1 );
 				DG.Draw2D( logoImage, 1, 70, 22, 22, 227, 323, -1 );
-				DG.Draw2D( logoImage, 1, 93, 22, 22, 227, ( float )( 346 - 23 * c ), -1 );
+				DG.Draw2D( logoImage, 1, 93, 22, 22, 227, 346 - 23 * c, -1 );
 				DG.Draw2D( logoImage, 24, 70, 22, 22, 250, 323, -1 );
-				DG.Draw2D( logoImage, 47, 1, 22, 22, 273, ( float )( 254 + 69 * c ), -1 );
-				DG.Draw2D( logoImage, 47, 24, 22, 22, 273, ( float )( 277 + 46 * c ), -1 );
-				DG.Draw2D( logoImage, 47, 47, 22, 22, 273, ( float )( 300 + 23 * c ), -1 );
+				DG.Draw2D( logoImage, 47, 1, 22, 22, 273, 254 + 69 * c, -1 );
+				DG.Draw2D( logoImage, 47, 24, 22, 22, 273, 277 + 46 * c, -1 );
+				DG.Draw2D( logoImage, 47, 47, 22, 22, 273, 300 + 23 * c, -1 );
 				DG.Draw2D( logoImage, 47, 70, 22, 22, 273, 323, -1 );
 				DG.Draw2D( logoImage, 70, 70, 22, 22, 296, 323, -1 );
-				DG.Draw2D( logoImage, 93, 1, 22, 30, 319, ( float )( 258 + 69 * c ), -1 );
-				DG.Draw2D( logoImage, 116, 1, 22, 30, 342, ( float )( 258 + 69 * c ), -1 );
+				DG.Draw2D( logoImage, 93, 1, 22, 30, 319, 258 + 69 * c, -1 );
+				DG.Draw2D( logoImage, 116, 1, 22, 30, 342, 258 + 69 * c, -1 );
 				DG.Draw2D( logoImage, 139, 47, 68, 68, 388, 323, w, 0, -1 );
 				DG.Draw2D( logoImage, 208, 47, 68, 68, 457, 323, w, 0, -1 );
 				DG.Draw2D( logoImage, 277, 47, 68, 68, 526, 323, w, 0, -1 );
-				DG.Draw2D( logoImage, 346, 93, 22, 22, 572, ( float )( 346 - 23 * c ), -1 );
+				DG.Draw2D( logoImage, 346, 93, 22, 22, 572, 346 - 23 * c, -1 );
 			}
 			else if ( cnt < 85 )
 				DG.Draw2D( logoImage, 0, 0, 368, 116, 399, 300, -1 );

@@ -45,23 +45,23 @@ namespace Tetrex
 			ButtonCheck( ref Up, DI.PadY < -Config.Stick_Free || DI.Key( Key.UpArrow ) );
 			ButtonCheck( ref Down, DI.PadY > Config.Stick_Free || DI.Key( Key.DownArrow ) );
 			// Return confirms here but is left out of the turn mapping below, so it never rotates.
-			ButtonCheck( ref Decide, DI.PadButton( ( int )Config.P_Decide ) || DI.Key( Config.K_Decide ) || DI.Key( Key.Return ) );
-			ButtonCheck( ref Cancel, DI.PadButton( ( int )Config.P_Cancel ) || DI.Key( Config.K_Cancel ) );
+			ButtonCheck( ref Decide, DI.PadButton( Config.P_Decide ) || DI.Key( Config.K_Decide ) || DI.Key( Key.Return ) );
+			ButtonCheck( ref Cancel, DI.PadButton( Config.P_Cancel ) || DI.Key( Config.K_Cancel ) );
 			if ( Config.DecideRight )
 			{
-				ButtonCheck( ref RTurn, DI.PadButton( ( int )Config.P_Decide ) || DI.Key( Config.K_Decide ) );
+				ButtonCheck( ref RTurn, DI.PadButton( Config.P_Decide ) || DI.Key( Config.K_Decide ) );
 				// Copies Cancel's counter, so both report the same held and released counts.
 				LTurn = Cancel;
 			}
 			else
 			{
-				ButtonCheck( ref LTurn, DI.PadButton( ( int )Config.P_Decide ) || DI.Key( Config.K_Decide ) );
+				ButtonCheck( ref LTurn, DI.PadButton( Config.P_Decide ) || DI.Key( Config.K_Decide ) );
 				RTurn = Cancel;
 			}
 			// A setting of 16 also binds the action to pushing the stick up.
-			ButtonCheck( ref Pause, DI.Key( Config.K_Pause ) || ( 16 == Config.P_Pause ? DI.PadY < -Config.Stick_Free : DI.PadButton( ( int )Config.P_Pause ) ) );
-			ButtonCheck( ref Drop, DI.Key( Config.K_Drop ) || ( 16 == Config.P_Drop ? DI.PadY < -Config.Stick_Free : DI.PadButton( ( int )Config.P_Drop ) ) );
-			ButtonCheck( ref Hold, DI.Key( Config.K_Hold ) || ( 16 == Config.P_Hold ? DI.PadY < -Config.Stick_Free : DI.PadButton( ( int )Config.P_Hold ) ) );
+			ButtonCheck( ref Pause, DI.Key( Config.K_Pause ) || ( 16 == Config.P_Pause ? DI.PadY < -Config.Stick_Free : DI.PadButton( Config.P_Pause ) ) );
+			ButtonCheck( ref Drop, DI.Key( Config.K_Drop ) || ( 16 == Config.P_Drop ? DI.PadY < -Config.Stick_Free : DI.PadButton( Config.P_Drop ) ) );
+			ButtonCheck( ref Hold, DI.Key( Config.K_Hold ) || ( 16 == Config.P_Hold ? DI.PadY < -Config.Stick_Free : DI.PadButton( Config.P_Hold ) ) );
 		}
 		static void Keyboard()
 		{
@@ -91,8 +91,8 @@ namespace Tetrex
 			ButtonCheck( ref Right, DI.PadX > Config.Stick_Free );
 			ButtonCheck( ref Up, DI.PadY < -Config.Stick_Free );
 			ButtonCheck( ref Down, DI.PadY > Config.Stick_Free );
-			ButtonCheck( ref Decide, DI.PadButton( ( int )Config.P_Decide ) );
-			ButtonCheck( ref Cancel, DI.PadButton( ( int )Config.P_Cancel ) );
+			ButtonCheck( ref Decide, DI.PadButton( Config.P_Decide ) );
+			ButtonCheck( ref Cancel, DI.PadButton( Config.P_Cancel ) );
 			if ( Config.DecideRight )
 			{
 				RTurn = Decide;
@@ -104,9 +104,9 @@ namespace Tetrex
 				RTurn = Cancel;
 			}
 			// 16 means stick-up instead of a button.
-			ButtonCheck( ref Pause, 16 == Config.P_Pause ? DI.PadY < -Config.Stick_Free : DI.PadButton( ( int )Config.P_Pause ) );
-			ButtonCheck( ref Drop, 16 == Config.P_Drop ? DI.PadY < -Config.Stick_Free : DI.PadButton( ( int )Config.P_Drop ) );
-			ButtonCheck( ref Hold, 16 == Config.P_Hold ? DI.PadY < -Config.Stick_Free : DI.PadButton( ( int )Config.P_Hold ) );
+			ButtonCheck( ref Pause, 16 == Config.P_Pause ? DI.PadY < -Config.Stick_Free : DI.PadButton( Config.P_Pause ) );
+			ButtonCheck( ref Drop, 16 == Config.P_Drop ? DI.PadY < -Config.Stick_Free : DI.PadButton( Config.P_Drop ) );
+			ButtonCheck( ref Hold, 16 == Config.P_Hold ? DI.PadY < -Config.Stick_Free : DI.PadButton( Config.P_Hold ) );
 		}
 		public static void SetReplayOperation()
 		{
@@ -150,7 +150,7 @@ namespace Tetrex
 		public static void Load()
 		{
 			// Order in the file is fixed: 0 Back, 1 Word, 2 Block, 3 Title.
-			FMC.LoadSplitData( @"./data/graphics.myu", col => Data = Enumerable.ToArray( Enumerable.Select( col, i => new DGImage( i.GetStream() ) ) ) );
+			FMC.LoadSplitData( @"./data/graphics.myu", col => Data = col.Select( i => new DGImage( i.GetStream() ) ).ToArray() );
 			Back = Data[0];
 			Word = Data[1];
 			Block = Data[2];
@@ -158,9 +158,8 @@ namespace Tetrex
 		}
 		public static void Dispose()
 		{
-			var lC = Data;
 			// DisposeAll skips a null array and null entries.
-			lC.DisposeAll();
+			Data.DisposeAll();
 		}
 	}
 	public static class SE
@@ -179,7 +178,7 @@ namespace Tetrex
 		}
 		public static void Load()
 		{
-			FMC.LoadSplitData( @"./data/se.myu", col => Data = Enumerable.ToArray( Enumerable.Select( col, i => new DSSound( i.GetStream() ) ) ) );
+			FMC.LoadSplitData( @"./data/se.myu", col => Data = col.Select( i => new DSSound( i.GetStream() ) ).ToArray() );
 		}
 		public static void Stand( int ID )
 		{
@@ -205,8 +204,7 @@ namespace Tetrex
 		}
 		public static void Dispose()
 		{
-			var lC = Data;
-			lC.DisposeAll();
+			Data.DisposeAll();
 		}
 	}
 	public static class BGM
