@@ -11,9 +11,9 @@ namespace Config {
 
 		private static JoystickState DPadState;
 		private static bool[] DButtonState;
-		private static Form wind;
-		internal static void Initialize(Form wind) {
-			DI.wind = wind;
+		private static Form window;
+		internal static void Initialize(Form window) {
+			DI.window = window;
 			try {
 				dInput = new DirectInput();
 				PadReload();
@@ -83,7 +83,7 @@ namespace Config {
 				pad.Properties.AxisMode = DeviceAxisMode.Absolute;
 				pad.Properties.BufferSize = 128;
 				// Background with NonExclusive keeps input readable while the form lacks focus.
-				pad.SetCooperativeLevel(wind.Handle, CooperativeLevel.NonExclusive | CooperativeLevel.Background);
+				pad.SetCooperativeLevel(window.Handle, CooperativeLevel.NonExclusive | CooperativeLevel.Background);
 				pad.Acquire();
 				DPadState = pad.GetCurrentState();
 				DButtonState = DPadState.Buttons;

@@ -631,9 +631,9 @@ namespace Tetrex
 				{
 					// One level is gained for each multiple of 5 lines crossed. For example, 13
 					// lines plus 4 gives 17, and 17/5-13/5 = 1.
-					int LL = result.Lines / 5;
+					int previousFives = result.Lines / 5;
 					result.Lines += line1 + line2;
-					level_adding += result.Lines / 5 - LL;
+					level_adding += result.Lines / 5 - previousFives;
 				}
 				SE.Stand(SE.Line);
 				cnt = 45;
@@ -1412,29 +1412,29 @@ namespace Tetrex
 
 		private static void DrawBlock(int x, int y, int offsetX, int offsetY, int color)
 		{
-			int xx = (color >> 2) * 33;
-			int yy = (color & 3) * 30;
-			int xxx = 33;
-			int yyy = 30;
-			int xxx2 = x * 23 + 246 + offsetX;
-			int yyy2 = y * 14 - 9 + offsetY;
+			int srcX = (color >> 2) * 33;
+			int srcY = (color & 3) * 30;
+			int width = 33;
+			int height = 30;
+			int destX = x * 23 + 246 + offsetX;
+			int destY = y * 14 - 9 + offsetY;
 			if (y == 2 && offsetY < 0)
 			{
-				yy += 1 - offsetY;
-				yyy = 29 + offsetY;
-				yyy2 = 20;
+				srcY += 1 - offsetY;
+				height = 29 + offsetY;
+				destY = 20;
 			}
 			else if (y == 1)
 			{
-				yy += 15 - offsetY;
-				yyy = 15 + offsetY;
-				yyy2 = 20;
+				srcY += 15 - offsetY;
+				height = 15 + offsetY;
+				destY = 20;
 			}
 			else if (y == 0 && offsetY > 0)
 			{
-				yy += 29 - offsetY;
-				yyy = 1 + offsetY;
-				yyy2 = 20;
+				srcY += 29 - offsetY;
+				height = 1 + offsetY;
+				destY = 20;
 			}
 			else if (y < 1)
 				return;
@@ -1442,16 +1442,16 @@ namespace Tetrex
 			// Its left part is clipped at x=270.
 			if (x == 11 && offsetX > 0)
 			{
-				xxx = 32 - offsetX;
+				width = 32 - offsetX;
 				DrawBlock(0, y + 1, offsetX, -offsetY, color);
 			}
 			if (x == 0 && offsetX > 0)
 			{
-				xx += 24 - offsetX;
-				xxx = offsetX + 9;
-				xxx2 = 270;
+				srcX += 24 - offsetX;
+				width = offsetX + 9;
+				destX = 270;
 			}
-			DG.DrawS(GR.Block, xx, yy, xxx, yyy, xxx2, yyy2);
+			DG.DrawS(GR.Block, srcX, srcY, width, height, destX, destY);
 		}
 
 		private static void DrawBlock(int x, int y, int color, byte alpha)
@@ -1531,40 +1531,40 @@ namespace Tetrex
 				return true;
 			// Holding a direction during the turn overrides which side is favoured. That direction
 			// is then recorded as a move, so a replay reproduces the kick.
-			bool b = rightTurn;
+			bool rightFirst = rightTurn;
 			// Only these shape and rotation cases may also kick half a row upward.
-			bool shape48special = false;
+			bool kickUp = false;
 			if(current.Shape == 8)
 			{
 				if (rightTurn && rotate == 2)
-					shape48special = true;
+					kickUp = true;
 				else if (!rightTurn && rotate == 3)
-					shape48special = true;
+					kickUp = true;
 			}
 			else if(current.Shape == 5 && rotate == 1)
-				shape48special = true;
-			if (!b && UI.Right == 1 || UI.Right > Config.KeyPressTime)
+				kickUp = true;
+			if (!rightFirst && UI.Right == 1 || UI.Right > Config.KeyPressTime)
 			{
-				b = true;
+				rightFirst = true;
 				Replay.Right = true;
 			}
-			else if (b && UI.Left == 1 || UI.Left > Config.KeyPressTime)
+			else if (rightFirst && UI.Left == 1 || UI.Left > Config.KeyPressTime)
 			{
-				b = false;
+				rightFirst = false;
 				Replay.Left = true;
 			}
-			if (!b)
+			if (!rightFirst)
 			{
-				if (CurrentMove(-1, 0) || CurrentMove(-1, 1) || CurrentMove(-1, 2) || CurrentMove(-1, 3) || (shape48special && CurrentMove(-1, -1)) ||
-					CurrentMove(0, 1) || CurrentMove(0, 2) || CurrentMove(0, 3) || (shape48special && CurrentMove(0, -1)) ||
-					CurrentMove(1, 0) || CurrentMove(1, 1) || CurrentMove(1, 2) || CurrentMove(1, 3) || (shape48special && CurrentMove(1, -1)))
+				if (CurrentMove(-1, 0) || CurrentMove(-1, 1) || CurrentMove(-1, 2) || CurrentMove(-1, 3) || (kickUp && CurrentMove(-1, -1)) ||
+					CurrentMove(0, 1) || CurrentMove(0, 2) || CurrentMove(0, 3) || (kickUp && CurrentMove(0, -1)) ||
+					CurrentMove(1, 0) || CurrentMove(1, 1) || CurrentMove(1, 2) || CurrentMove(1, 3) || (kickUp && CurrentMove(1, -1)))
 					return true;
 			}
 			else
 			{
-				if (CurrentMove(1, 0) || CurrentMove(1, 1) || CurrentMove(1, 2) || CurrentMove(1, 3) || (shape48special && CurrentMove(1, -1)) ||
-					CurrentMove(0, 1) || CurrentMove(0, 2) || CurrentMove(0, 3) || (shape48special && CurrentMove(0, -1)) ||
-					CurrentMove(-1, 0) || CurrentMove(-1, 1) || CurrentMove(-1, 2) || CurrentMove(-1, 3) || (shape48special && CurrentMove(-1, -1)))
+				if (CurrentMove(1, 0) || CurrentMove(1, 1) || CurrentMove(1, 2) || CurrentMove(1, 3) || (kickUp && CurrentMove(1, -1)) ||
+					CurrentMove(0, 1) || CurrentMove(0, 2) || CurrentMove(0, 3) || (kickUp && CurrentMove(0, -1)) ||
+					CurrentMove(-1, 0) || CurrentMove(-1, 1) || CurrentMove(-1, 2) || CurrentMove(-1, 3) || (kickUp && CurrentMove(-1, -1)))
 					return true;
 			}
 			// When every other kick fails, shape 5 may also shift two columns left.

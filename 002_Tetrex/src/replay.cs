@@ -134,32 +134,32 @@ namespace Tetrex
 			for (int i = 0; i < 7; i++)
 				if (operate[i])
 				{
-					int tmp = Game.time - lastTime;
-					if (tmp >= 2)
+					int gap = Game.time - lastTime;
+					if (gap >= 2)
 					{
 						// Long gaps are split into chunks of 127 so no gap byte reaches 0x80. For
 						// example, a gap of 300 is written as 127, 127, 46.
-						while (tmp > 127)
+						while (gap > 127)
 						{
 							DataWrite(127);
-							tmp -= 127;
+							gap -= 127;
 						}
-						DataWrite((byte)tmp);
+						DataWrite((byte)gap);
 					}
 					lastTime = Game.time;
 					// The starting 1 is shifted up into bit 7 after the seven shifts, which marks
 					// this byte as input rather than a gap.
-					byte tmpReplay = 1;
+					byte input = 1;
 					for (int j = 0; j < 7; j++)
 					{
-						tmpReplay <<= 1;
+						input <<= 1;
 						if (operate[j])
 						{
-							tmpReplay |= 1;
+							input |= 1;
 							operate[j] = false;
 						}
 					}
-					DataWrite(tmpReplay);
+					DataWrite(input);
 					break;
 				}
 		}
@@ -173,24 +173,23 @@ namespace Tetrex
 			if (!Playing) return;
 			if (lastTime == Game.time)
 			{
-				byte tmp = DataRead();
-				if (tmp >= 0x80)
+				byte value = DataRead();
+				if (value >= 0x80)
 				{
-					byte tmp2;
 					for (int i = 0; i < 7; i++)
-						operate[i] = (tmp & pows[i]) != 0;
-					tmp2 = DataRead();
+						operate[i] = (value & pows[i]) != 0;
+					byte next = DataRead();
 					// A following byte with bit 7 set is the next input on the very next frame. It
 					// is left unread by stepping index back, and the gap is counted as 1.
-					if (tmp2 < 0x80)
-						lastTime += tmp2;
+					if (next < 0x80)
+						lastTime += next;
 					else
 					{
 						lastTime++;
 						index--;
 					}
 				}
-				else lastTime += tmp;
+				else lastTime += value;
 			}
 			else
 				for (int i = 0; i < 7; i++)
@@ -246,7 +245,7 @@ namespace Tetrex
 
 		public static bool LoadByFile(string path)
 		{
-			bool _r = true;
+			bool loaded = true;
 			FMC.LoadFile(
 				path,
 				rStr =>
@@ -273,8 +272,8 @@ namespace Tetrex
 					dataLength = length;
 					rStr.BaseStream.Read(data, 0, dataLength);
 				},
-				() => { _r = false; });
-			return _r;
+				() => { loaded = false; });
+			return loaded;
 		}
 
 		private static void DataWrite(byte value)
@@ -321,42 +320,41 @@ namespace Tetrex
 		/// </summary>
 		public static ReplayHeader LoadFile(string path)
 		{
-			ReplayHeader _r;
-			_r = new ReplayHeader();
+			var header = new ReplayHeader();
 			FMC.LoadFile(
 				path,
 				rStr =>
 				{
-					_r.GameMode = (Game.GameMode)rStr.ReadByte();
-					_r.Score = rStr.ReadInt32();
-					_r.Lines = rStr.ReadInt32();
-					_r.Level = rStr.ReadInt32();
-					_r.InitialLevel = rStr.ReadInt32();
-					_r.Hours = rStr.ReadByte();
-					_r.Minutes = rStr.ReadByte();
-					_r.Seconds = rStr.ReadByte();
-					_r.MilliSecs = rStr.ReadByte();
-					_r.Year = rStr.ReadByte();
-					_r.Month = rStr.ReadByte();
-					_r.Day = rStr.ReadByte();
-					_r.BGMNumber = rStr.ReadByte();
-					_r.Name = rStr.ReadString();
-					rStr.ReadInt32(); // unused value
+					header.GameMode = (Game.GameMode)rStr.ReadByte();
+					header.Score = rStr.ReadInt32();
+					header.Lines = rStr.ReadInt32();
+					header.Level = rStr.ReadInt32();
+					header.InitialLevel = rStr.ReadInt32();
+					header.Hours = rStr.ReadByte();
+					header.Minutes = rStr.ReadByte();
+					header.Seconds = rStr.ReadByte();
+					header.MilliSecs = rStr.ReadByte();
+					header.Year = rStr.ReadByte();
+					header.Month = rStr.ReadByte();
+					header.Day = rStr.ReadByte();
+					header.BGMNumber = rStr.ReadByte();
+					header.Name = rStr.ReadString();
+					rStr.ReadInt32(); // the seed
 					if (rStr.ReadInt32() != rStr.BaseStream.Length - rStr.BaseStream.Position ||
-						_r.Year > 99 || _r.Month > 12 || _r.Day > 31 ||
-						_r.InitialLevel > 99 || _r.Level > 100 ||
-						_r.Minutes > 59 || _r.Seconds > 59 || _r.MilliSecs > 99)
+						header.Year > 99 || header.Month > 12 || header.Day > 31 ||
+						header.InitialLevel > 99 || header.Level > 100 ||
+						header.Minutes > 59 || header.Seconds > 59 || header.MilliSecs > 99)
 					{
-						_r.GameMode = Game.GameMode.Practice;
-						_r.Name = "--------";
+						header.GameMode = Game.GameMode.Practice;
+						header.Name = "--------";
 					}
 				},
 				() =>
 				{
-					_r.GameMode = Game.GameMode.Practice;
-					_r.Name = "--------";
+					header.GameMode = Game.GameMode.Practice;
+					header.Name = "--------";
 				});
-			return _r;
+			return header;
 		}
 	}
 }
