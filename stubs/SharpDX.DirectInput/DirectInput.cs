@@ -1,5 +1,5 @@
 // Stand-in for SharpDX.DirectInput (not served by NuGet here), with only the members that
-// 001_Config/src/DI.cs and the Myu stand-in call. Its one device is a gamepad that is attached
+// Config/src/DI.cs and the Myu stand-in call. Its one device is a gamepad that is attached
 // while the environment variable PAD_STATE names an existing file; each GetCurrentState reads
 // that file: the raw X and Y axes (0-65535, 32767 at rest), then the numbers of the buttons held.
 using System;
